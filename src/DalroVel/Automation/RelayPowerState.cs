@@ -9,6 +9,16 @@ public enum RelayDeviceRole
 }
 
 /// <summary>
+/// Stored by name. Unknown or renamed values read back as Red.
+/// </summary>
+public enum RelayChannel
+{
+    Red,
+    Green,
+    Blue
+}
+
+/// <summary>
 /// Stored by name. Unknown or renamed values read back as Down.
 /// </summary>
 public enum RelayDirection

@@ -102,7 +102,7 @@ namespace Pathoschild.Stardew.ChestsAnywhere.Framework
                 && farmer.currentLocation == location;
             ShippingMenuLock.Lifetime.Value = current;
             bool acquired = ShippingMenuLock.Lease.Value.TryAcquire(
-                waiting: waiting,
+                waitingMenu: waiting,
                 openMenu: () =>
                 {
                     Farm farm = Game1.getFarm();
@@ -112,7 +112,7 @@ namespace Pathoschild.Stardew.ChestsAnywhere.Framework
                         farm.lastItemShipped = null;
                     return openMenu();
                 },
-                requestLock: (acquired, failed) => mutex.RequestLock(acquired, () =>
+                request: (acquired, failed) => mutex.RequestLock(acquired, () =>
                 {
                     failed();
                     // The failure message is shown only if this request is still the one on
@@ -123,9 +123,9 @@ namespace Pathoschild.Stardew.ChestsAnywhere.Framework
                         Game1.showRedMessage("Another player is using the shipping bin.");
                     }
                 }),
-                stillWaiting: () => current() && Game1.activeClickableMenu == waiting,
-                isLockHeld: mutex.IsLockHeld,
-                releaseLock: mutex.ReleaseLock
+                isCurrent: () => current() && Game1.activeClickableMenu == waiting,
+                isHeld: mutex.IsLockHeld,
+                release: mutex.ReleaseLock
             );
             // Clears the waiting dialog when the lease refuses to start a request.
             if (!acquired)

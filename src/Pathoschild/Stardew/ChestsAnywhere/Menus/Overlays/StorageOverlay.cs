@@ -4,7 +4,6 @@ using StardewValley;
 using StardewValley.Menus;
 using Pathoschild.Stardew.ChestsAnywhere.Framework;
 using Pathoschild.Stardew.Common;
-using Pathoschild.Stardew.Common.UI;
 using StardewValley.Objects;
 using StardewValley.SpecialOrders;
 using StardewValley.Inventories;
