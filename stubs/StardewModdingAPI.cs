@@ -3,8 +3,45 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using StardewModdingAPI.Events;
+using StardewValley;
+using StardewValley.Menus;
+
+namespace StardewModdingAPI.Events
+{
+    /// <summary>The game's events by group; here every group is the one <see cref="ModEvents"/>.</summary>
+    public interface IModEvents
+    {
+        ModEvents GameLoop { get; }
+        ModEvents Input { get; }
+        ModEvents Display { get; }
+    }
+
+    /// <summary>The game's events, which mods hook and the host raises.</summary>
+    public class ModEvents : IModEvents
+    {
+        public ModEvents GameLoop => this;
+        public ModEvents Input => this;
+        public ModEvents Display => this;
+        public EventHandler<GameLaunchedEventArgs> GameLaunched;
+        public EventHandler<SaveLoadedEventArgs> SaveLoaded;
+        public EventHandler<UpdateTickedEventArgs> UpdateTicked;
+        public EventHandler<ReturnedToTitleEventArgs> ReturnedToTitle;
+        public EventHandler<ButtonPressedEventArgs> ButtonPressed;
+        public EventHandler<MenuChangedEventArgs> MenuChanged;
+    }
+
+    public class GameLaunchedEventArgs : EventArgs { }
+    public class SaveLoadedEventArgs : EventArgs { }
+    public class UpdateTickedEventArgs : EventArgs { }
+    public class ReturnedToTitleEventArgs : EventArgs { }
+    public record ButtonPressedEventArgs(SButton Button);
+    public record MenuChangedEventArgs(IClickableMenu OldMenu, IClickableMenu NewMenu);
+}
 
 namespace StardewModdingAPI.Utilities
 {
@@ -80,22 +117,93 @@ namespace StardewModdingAPI
     {
         IContentPackHelper ContentPacks { get; }
         IModRegistry ModRegistry { get; }
+        IModEvents Events { get; }
     }
 
-    /// <summary>The helper a mod gets: JSON files in folders, and the APIs that other mods gave.</summary>
+    /// <summary>The base of a mod's entry class.</summary>
+    public abstract class Mod
+    {
+        public IModHelper Helper { get; internal set; }
+        public IMonitor Monitor { get; internal set; }
+        public IManifest ModManifest { get; internal set; }
+
+        public abstract void Entry(IModHelper helper);
+
+        public virtual object GetApi() => null;
+    }
+
+    /// <summary>The loader's part: loads a mod from its folder, keeps the APIs that mods give, and runs update ticks.</summary>
+    public class ModLoader
+    {
+        private IClickableMenu LastMenu;
+
+        public ModEvents Events { get; } = new();
+
+        /// <summary>The APIs that mods gave, by UniqueID; the host may add another mod's.</summary>
+        public Dictionary<string, object> Apis { get; } = new();
+
+        public Mod Load(string folder)
+        {
+            Manifest manifest = JsonConvert.DeserializeObject<Manifest>(File.ReadAllText(Path.Combine(folder, "manifest.json")));
+            string name = Path.GetFileNameWithoutExtension(manifest.EntryDll);
+            Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.GetName().Name == name)
+                ?? Assembly.LoadFrom(Path.Combine(folder, manifest.EntryDll));
+            Mod mod = (Mod)Activator.CreateInstance(assembly.GetTypes().Single(p => p.IsSubclassOf(typeof(Mod))));
+            mod.ModManifest = manifest;
+            mod.Monitor = new Monitor(manifest.Name);
+            mod.Helper = new ModHelper(this);
+            mod.Entry(mod.Helper);
+            if (mod.GetApi() is { } api)
+                this.Apis[manifest.UniqueID] = api;
+            return mod;
+        }
+
+        /// <summary>Raise MenuChanged when the active menu changed since the last tick, then UpdateTicked.</summary>
+        public void Tick()
+        {
+            IClickableMenu menu = Game1.activeClickableMenu;
+            if (menu != this.LastMenu)
+            {
+                MenuChangedEventArgs args = new(this.LastMenu, menu);
+                this.LastMenu = menu;
+                this.Events.MenuChanged?.Invoke(null, args);
+            }
+            this.Events.UpdateTicked?.Invoke(null, new());
+        }
+    }
+
+    public class Manifest : IManifest
+    {
+        public string Name { get; set; }
+        public string UniqueID { get; set; }
+        public string EntryDll { get; set; }
+    }
+
+    /// <summary>Writes a mod's log to the console.</summary>
+    public class Monitor : IMonitor
+    {
+        private readonly string Source;
+
+        public Monitor(string source) => this.Source = source;
+
+        public void Log(string message, LogLevel level) => Console.WriteLine($"[{this.Source}] {level}: {message}");
+    }
+
+    /// <summary>The helper a mod gets: JSON files in folders, the APIs that other mods gave, and the events.</summary>
     public class ModHelper : IModHelper, IContentPackHelper, IModRegistry
     {
-        private readonly IDictionary<string, object> Apis;
+        private readonly ModLoader Loader;
 
         public IContentPackHelper ContentPacks => this;
         public IModRegistry ModRegistry => this;
+        public IModEvents Events => this.Loader.Events;
 
-        public ModHelper(IDictionary<string, object> apis) => this.Apis = apis;
+        public ModHelper(ModLoader loader) => this.Loader = loader;
 
         public IContentPack CreateFake(string directoryPath) => new ContentPack(directoryPath);
 
         public T GetApi<T>(string uniqueID) where T : class
-            => this.Apis.TryGetValue(uniqueID, out object api) ? api as T : null;
+            => this.Loader.Apis.TryGetValue(uniqueID, out object api) ? api as T : null;
     }
 
     /// <summary>JSON files in one folder.</summary>

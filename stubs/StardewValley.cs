@@ -74,6 +74,12 @@ namespace StardewValley.Menus
     {
         public DialogueBox(string dialogue) { }
     }
+
+    /// <summary>A menu over a list of items, such as the shipping bin.</summary>
+    public class ItemGrabMenu : IClickableMenu
+    {
+        public ItemGrabMenu(IList<Item> inventory) { }
+    }
 }
 
 namespace StardewValley.Objects

@@ -20,7 +20,7 @@ internal class RecordingMonitor : IMonitor
 public class PlayerConfigStoreTests
 {
     private readonly RecordingMonitor Monitor = new();
-    private readonly ModHelper Helper = new(new Dictionary<string, object>());
+    private readonly ModHelper Helper = new(new ModLoader());
     private readonly string Folder = Path.Combine(Constants.GamePath = Directory.CreateTempSubdirectory().FullName, "ConfigFiles-v2");
 
     [Fact]
