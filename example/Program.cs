@@ -1,11 +1,17 @@
 // Does the host's part, as the game and its mod loader would: a game with a host player on a farm, the
 // mod loaded from its folder through the stand-in loader, the game's events raised, and what comes back.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using DalroVel.Automation;
+using Microsoft.Xna.Framework;
+using Pathoschild.Stardew.ChestsAnywhere;
 using Pathoschild.Stardew.Common.Integrations.GenericModConfigMenu;
 using StardewModdingAPI;
 using StardewValley;
+using StardewValley.Menus;
 using StardewValley.Network;
+using StardewValley.Objects;
 
 Constants.GamePath = Directory.CreateTempSubdirectory("game").FullName;
 var farm = new Farm { Name = "Farm" };
@@ -16,6 +22,7 @@ Context.IsWorldReady = true;
 var loader = new ModLoader();
 var configMenu = new ConfigMenu();
 loader.Apis["spacechase0.GenericModConfigMenu"] = configMenu;
+loader.Apis["garnovex.FjordAutomation"] = new Automation();
 loader.Load(AppContext.BaseDirectory);
 loader.Events.GameLaunched?.Invoke(null, new());
 loader.Events.SaveLoaded?.Invoke(null, new());
@@ -38,6 +45,30 @@ Console.WriteLine($"B pressed while another player holds the lock: '{Game1.hudMe
 configMenu.SetKey(SButton.K);
 configMenu.Save();
 Console.WriteLine($"key set to K on the config page and saved:\n{File.ReadAllText(Path.Combine(Constants.GamePath, "ConfigFiles-v2", "FjordStorage.json"))}");
+
+var chest = new Chest("130");
+var menu = new ItemGrabMenu(new List<Item>(), chest);
+Game1.activeClickableMenu = menu;
+loader.Tick();
+var api = new ModHelper(loader).ModRegistry.GetApi<IChestsAnywhereApi>("garnovex.FjordStorage");
+Console.WriteLine($"supported chest opened: IsOverlayActive = {api.IsOverlayActive()}");
+Click(0);
+Console.WriteLine($"clicked 'Store items': the chest's modData is {string.Join(", ", chest.modData)}");
+NetworkRelayContract.SetOutputControlLocked(chest.modData, true);
+Click(1);
+Console.WriteLine($"locked 'Take items' and clicked it: still enabled = {NetworkRelayContract.IsOutputEnabled(chest.modData)}");
+Game1.activeClickableMenu = new ItemGrabMenu(new List<Item>(), new Chest("275"));
+loader.Tick();
+Console.WriteLine($"unsupported chest opened: IsOverlayActive = {api.IsOverlayActive()}");
+
+// Clicks an automate option: one 40-pixel line each, from 16 pixels right of the menu's top-right corner.
+void Click(int line) => loader.Events.ButtonPressed?.Invoke(null, new(SButton.MouseLeft, new CursorPosition(new Vector2(menu.xPositionOnScreen + menu.width + 20, menu.yPositionOnScreen + line * 40 + 10))));
+
+/// <summary>A small stand-in for the automation mod's API: prints each reload asked for.</summary>
+internal class Automation : IFjordAutomationApi
+{
+    public void QueueReload(GameLocation location) => Console.WriteLine($"  automation reload queued for {location.Name}");
+}
 
 /// <summary>A small stand-in for Generic Mod Config Menu: prints the options registered and keeps the key option.</summary>
 internal class ConfigMenu : IGenericModConfigMenuApi

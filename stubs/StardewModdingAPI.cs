@@ -6,10 +6,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Newtonsoft.Json.Converters;
 using StardewModdingAPI.Events;
 using StardewValley;
 using StardewValley.Menus;
+using StardewValley.Objects;
 
 namespace StardewModdingAPI.Events
 {
@@ -19,6 +22,7 @@ namespace StardewModdingAPI.Events
         ModEvents GameLoop { get; }
         ModEvents Input { get; }
         ModEvents Display { get; }
+        ModEvents World { get; }
     }
 
     /// <summary>The game's events, which mods hook and the host raises.</summary>
@@ -27,20 +31,25 @@ namespace StardewModdingAPI.Events
         public ModEvents GameLoop => this;
         public ModEvents Input => this;
         public ModEvents Display => this;
+        public ModEvents World => this;
         public EventHandler<GameLaunchedEventArgs> GameLaunched;
         public EventHandler<SaveLoadedEventArgs> SaveLoaded;
         public EventHandler<UpdateTickedEventArgs> UpdateTicked;
         public EventHandler<ReturnedToTitleEventArgs> ReturnedToTitle;
         public EventHandler<ButtonPressedEventArgs> ButtonPressed;
         public EventHandler<MenuChangedEventArgs> MenuChanged;
+        public EventHandler<RenderedActiveMenuEventArgs> RenderedActiveMenu;
+        public EventHandler<ChestInventoryChangedEventArgs> ChestInventoryChanged;
     }
 
     public class GameLaunchedEventArgs : EventArgs { }
     public class SaveLoadedEventArgs : EventArgs { }
     public class UpdateTickedEventArgs : EventArgs { }
     public class ReturnedToTitleEventArgs : EventArgs { }
-    public record ButtonPressedEventArgs(SButton Button);
+    public record ButtonPressedEventArgs(SButton Button, ICursorPosition Cursor = null);
     public record MenuChangedEventArgs(IClickableMenu OldMenu, IClickableMenu NewMenu);
+    public record RenderedActiveMenuEventArgs(SpriteBatch SpriteBatch);
+    public record ChestInventoryChangedEventArgs(Chest Chest);
 }
 
 namespace StardewModdingAPI.Utilities
@@ -82,6 +91,13 @@ namespace StardewModdingAPI
     public enum LogLevel { Info, Error }
 
     public enum SButton { MouseLeft, B, K }
+
+    public interface ICursorPosition
+    {
+        Vector2 ScreenPixels { get; }
+    }
+
+    public record CursorPosition(Vector2 ScreenPixels) : ICursorPosition;
 
     public interface IMonitor
     {

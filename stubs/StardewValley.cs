@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using StardewValley.Menus;
 using StardewValley.Mods;
 using StardewValley.Network;
@@ -78,7 +80,16 @@ namespace StardewValley.Menus
     /// <summary>A menu over a list of items, such as the shipping bin.</summary>
     public class ItemGrabMenu : IClickableMenu
     {
-        public ItemGrabMenu(IList<Item> inventory) { }
+        public object context;
+
+        public ItemGrabMenu(IList<Item> inventory, object context = null)
+        {
+            this.context = context;
+            this.xPositionOnScreen = 320;
+            this.yPositionOnScreen = 120;
+            this.width = 832;
+            this.height = 576;
+        }
     }
 }
 
@@ -127,10 +138,18 @@ namespace StardewValley
         public static List<GameLocation> locations = new();
         /// <summary>The red messages shown, oldest first.</summary>
         public static List<string> hudMessages = new();
+        public static SpriteFont smallFont;
+        public static Color textColor = Color.Black;
 
         public static Farm getFarm() => Game1.locations.OfType<Farm>().First();
 
         public static void showRedMessage(string message) => Game1.hudMessages.Add(message);
+    }
+
+    public static class Utility
+    {
+        /// <summary>The renderer isn't rebuilt here: this draws nothing.</summary>
+        public static void drawTextWithShadow(SpriteBatch b, string text, SpriteFont font, Vector2 position, Color color) { }
     }
 
     public class Stats

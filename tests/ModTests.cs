@@ -1,18 +1,27 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using DalroVel.Automation;
+using Microsoft.Xna.Framework;
+using Pathoschild.Stardew.ChestsAnywhere;
 using Pathoschild.Stardew.ChestsAnywhere.Framework;
+using Pathoschild.Stardew.ChestsAnywhere.Menus.Overlays;
 using Pathoschild.Stardew.Common.Integrations.GenericModConfigMenu;
 using StardewModdingAPI;
 using StardewValley;
 using StardewValley.Menus;
 using StardewValley.Network;
+using StardewValley.Objects;
 using Xunit;
 
 namespace FjordStorage.Tests;
 
 /// <summary>The mod as the stand-in loader starts it, on a host player's farm.</summary>
-public class ModTests : IGenericModConfigMenuApi
+public class ModTests : IGenericModConfigMenuApi, IFjordAutomationApi
 {
+    private readonly List<GameLocation> Reloads = new();
+    private readonly Chest Chest = new("130");
+    private ItemGrabMenu ChestMenu;
     private readonly ModLoader Loader = new();
     private readonly Farm Farm = new();
     private Action Save;
@@ -30,6 +39,7 @@ public class ModTests : IGenericModConfigMenuApi
         Game1.activeClickableMenu = null;
         Game1.hudMessages.Clear();
         this.Loader.Apis["spacechase0.GenericModConfigMenu"] = this;
+        this.Loader.Apis["garnovex.FjordAutomation"] = this;
         this.Start(this.Loader);
     }
 
@@ -103,6 +113,53 @@ public class ModTests : IGenericModConfigMenuApi
         Assert.IsType<ItemGrabMenu>(Game1.activeClickableMenu);
     }
 
+    [Fact]
+    public void OverlayOnlyOnSupportedChestsUntilClosed()
+    {
+        var api = (IChestsAnywhereApi)this.Loader.Apis["garnovex.FjordStorage"];
+        this.OpenChest(new Chest("275"));
+        Assert.False(api.IsOverlayActive());
+        this.OpenChest(this.Chest);
+        Assert.True(api.IsOverlayActive());
+        Assert.False(api.IsOverlayModal());
+
+        this.ChestMenu.exitThisMenu();
+        this.Loader.Tick();
+        this.Click(0);
+        Assert.False(api.IsOverlayActive());
+        Assert.Empty(this.Chest.modData);
+    }
+
+    [Fact]
+    public void ClickFlipsAnOptionAndQueuesAReloadUnlessLocked()
+    {
+        this.OpenChest(this.Chest);
+        this.Loader.Events.RenderedActiveMenu?.Invoke(null, new(null));
+        this.Click(0);
+        Assert.Equal("Disable", this.Chest.modData[NetworkRelayContract.StoreItemsKey]);
+        Assert.Same(this.Farm, Assert.Single(this.Reloads));
+
+        NetworkRelayContract.SetOutputControlLocked(this.Chest.modData, true);
+        this.Click(1);
+        Assert.True(NetworkRelayContract.IsOutputEnabled(this.Chest.modData));
+        Assert.Single(this.Reloads);
+    }
+
+    [Fact]
+    public void ItsChestsItemsRaiseOnStorageChanged()
+    {
+        int changes = 0;
+        var overlay = new StorageOverlay(new ItemGrabMenu(new List<Item>(), this.Chest), new ManagedChest(this.Chest, this.Farm), this.Loader.Events);
+        overlay.OnStorageChanged += () => changes++;
+        this.Loader.Events.ChestInventoryChanged?.Invoke(null, new(new Chest("130")));
+        this.Loader.Events.ChestInventoryChanged?.Invoke(null, new(this.Chest));
+        overlay.Dispose();
+        this.Loader.Events.ChestInventoryChanged?.Invoke(null, new(this.Chest));
+        Assert.Equal(1, changes);
+    }
+
+    public void QueueReload(GameLocation location) => this.Reloads.Add(location);
+
     public void Register(IManifest mod, Action reset, Action save, bool titleScreenOnly = false) => this.Save = save;
 
     public void AddKeybind(IManifest mod, Func<SButton> getValue, Action<SButton> setValue, Func<string> name, Func<string> tooltip = null, string fieldId = null) => this.SetKey = setValue;
@@ -115,4 +172,13 @@ public class ModTests : IGenericModConfigMenuApi
     }
 
     private void Press(SButton button) => this.Loader.Events.ButtonPressed?.Invoke(null, new(button));
+
+    private void OpenChest(Chest chest)
+    {
+        Game1.activeClickableMenu = this.ChestMenu = new ItemGrabMenu(new List<Item>(), chest);
+        this.Loader.Tick();
+    }
+
+    private void Click(int line) => this.Loader.Events.ButtonPressed?.Invoke(null, new(SButton.MouseLeft, new CursorPosition(
+        new Vector2(this.ChestMenu.xPositionOnScreen + this.ChestMenu.width + 20, this.ChestMenu.yPositionOnScreen + line * 40 + 10))));
 }

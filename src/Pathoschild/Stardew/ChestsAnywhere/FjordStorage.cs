@@ -7,15 +7,18 @@ using StardewValley.Mods;
 using StardewValley.Objects;
 using DalroVel.Automation;
 using DalroVel.Shared;
+using Pathoschild.Stardew.Automate.Framework;
 using Pathoschild.Stardew.ChestsAnywhere.Framework;
+using Pathoschild.Stardew.ChestsAnywhere.Menus.Overlays;
 using Pathoschild.Stardew.Common.Integrations.GenericModConfigMenu;
 using StardewModdingAPI.Events;
+using StardewModdingAPI.Utilities;
 using SObject = StardewValley.Object;
 
 namespace Pathoschild.Stardew.ChestsAnywhere;
 
 /// <summary>The mod entry point.</summary>
-internal class FjordStorage : Mod, IGenericModConfigMenuIntegrationFor<ModConfig>
+internal class FjordStorage : Mod, IChestsAnywhereApi, IGenericModConfigMenuIntegrationFor<ModConfig>
 {
     /*********
     ** Fields
@@ -25,6 +28,12 @@ internal class FjordStorage : Mod, IGenericModConfigMenuIntegrationFor<ModConfig
 
     /// <summary>The player-only mod settings.</summary>
     private ModConfig Config;
+
+    /// <summary>The overlay on the open chest menu, if any.</summary>
+    private readonly PerScreen<IStorageOverlay> Overlay = new();
+
+    /// <summary>The automation mod's API, or null when that mod isn't installed.</summary>
+    private IFjordAutomationApi Automation;
 
 
     /*********
@@ -44,6 +53,24 @@ internal class FjordStorage : Mod, IGenericModConfigMenuIntegrationFor<ModConfig
         helper.Events.Display.MenuChanged += this.OnMenuChanged;
     }
 
+    /// <summary>Get the API which other mods can access.</summary>
+    public override object GetApi()
+    {
+        return this;
+    }
+
+    /// <summary>Get whether an overlay is open on this screen.</summary>
+    public bool IsOverlayActive()
+    {
+        return this.Overlay.Value != null;
+    }
+
+    /// <summary>Get whether the open overlay's active part is other than the menu.</summary>
+    public bool IsOverlayModal()
+    {
+        return this.Overlay.Value != null && this.Overlay.Value.ActiveElement != Element.Menu;
+    }
+
     /// <summary>Register the config page and its key option.</summary>
     public void Register(GenericModConfigMenuIntegration<ModConfig> menu, IMonitor monitor)
     {
@@ -61,9 +88,10 @@ internal class FjordStorage : Mod, IGenericModConfigMenuIntegrationFor<ModConfig
     /*********
     ** Private methods
     *********/
-    /// <summary>Add the config page when Generic Mod Config Menu is installed.</summary>
+    /// <summary>Get the automation mod's API, and add the config page when Generic Mod Config Menu is installed.</summary>
     private void OnGameLaunched(object sender, GameLaunchedEventArgs e)
     {
+        this.Automation = this.Helper.ModRegistry.GetApi<IFjordAutomationApi>("garnovex.FjordAutomation");
         var menu = new GenericModConfigMenuIntegration<ModConfig>(
             this.Helper.ModRegistry,
             this.Monitor,
@@ -83,11 +111,19 @@ internal class FjordStorage : Mod, IGenericModConfigMenuIntegrationFor<ModConfig
             ShippingMenuLock.Open(() => Game1.activeClickableMenu = new ItemGrabMenu(Game1.getFarm().getShippingBin(Game1.player)));
     }
 
-    /// <summary>Keep the lock on a menu that replaces the shipping bin.</summary>
+    /// <summary>Keep the lock on a menu that replaces the shipping bin, and put the overlay on a supported chest's menu.</summary>
     private void OnMenuChanged(object sender, MenuChangedEventArgs e)
     {
         if (e.NewMenu != null && ShippingMenuLock.Owns(e.OldMenu))
             ShippingMenuLock.ReplaceMenu(e.NewMenu);
+
+        this.Overlay.Value?.Dispose();
+        this.Overlay.Value = null;
+        if (e.NewMenu is ItemGrabMenu { context: Chest chest } menu && AutomateConstants.IsSupportedChest(chest))
+        {
+            this.Overlay.Value = new StorageOverlay(menu, new ManagedChest(chest, Game1.player.currentLocation), this.Helper.Events);
+            this.Overlay.Value.OnAutomateOptionsChanged += changed => this.Automation?.QueueReload(changed.Location);
+        }
     }
 }
 
