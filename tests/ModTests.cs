@@ -158,11 +158,11 @@ public class ModTests : IGenericModConfigMenuApi, IFjordAutomationApi
         Assert.Equal(1, changes);
     }
 
-    public void QueueReload(GameLocation location) => this.Reloads.Add(location);
+    void IFjordAutomationApi.QueueReload(GameLocation location) => this.Reloads.Add(location);
 
-    public void Register(IManifest mod, Action reset, Action save, bool titleScreenOnly = false) => this.Save = save;
+    void IGenericModConfigMenuApi.Register(IManifest mod, Action reset, Action save, bool titleScreenOnly) => this.Save = save;
 
-    public void AddKeybind(IManifest mod, Func<SButton> getValue, Action<SButton> setValue, Func<string> name, Func<string> tooltip = null, string fieldId = null) => this.SetKey = setValue;
+    void IGenericModConfigMenuApi.AddKeybind(IManifest mod, Func<SButton> getValue, Action<SButton> setValue, Func<string> name, Func<string> tooltip, string fieldId) => this.SetKey = setValue;
 
     private void Start(ModLoader loader)
     {
